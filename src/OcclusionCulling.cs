@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class OcclusionCulling : MonoBehaviour
+{
+    // Start is called before the first frame update
+    private void Start()
+    {
+    }
+
+    // Update is called once per frame
+    private void Update()
+    {
+    }
+}
