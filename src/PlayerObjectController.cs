@@ -1,0 +1,6 @@
+using Mirror;
+
+public class PlayerObjectController : NetworkBehaviour
+{
+    [SyncVar] public int PlayerIDNumber;
+}
