@@ -1,4 +1,4 @@
-// Plays the engine's part for the world scene: builds the scene, then calls LazyFloodFill's Awake and Start.
+// Hace la parte del motor para la escena del mundo: arma la escena y llama a Awake y Start de LazyFloodFill.
 // dotnet run --project example -- NAME [load]
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,7 @@ public static class WorldScene
 
     public static void Main(string[] args)
     {
-        // What the menu sets before this scene
+        // Lo que el menú guarda antes de esta escena
         if (args.Length > 0) PlayerPrefs.SetString("MapName", args[0]);
         PlayerPrefs.SetString("Loading", args.Length > 1 && args[1] == "load" ? "true" : "false");
         Play(Build());
@@ -75,7 +75,7 @@ public static class WorldScene
         return count;
     }
 
-    // Sets a serialized field by its name, as the engine does when it loads a scene
+    // Asigna un campo serializado por su nombre, como el motor al cargar una escena
     private static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 

@@ -1,5 +1,5 @@
-// Stand-in for Mirror, the networking: only the members that the game's scripts, the start and the tests call.
-// Spawn keeps what the server spawned in a list instead of sending it to clients.
+// Sustituto (stand-in) de Mirror, la red: solo los miembros que usan los scripts del juego, el inicio y los tests.
+// Spawn guarda lo que el servidor spawneó en una lista en vez de enviarlo a los clientes.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Stand-in for NavMeshPlus, the 2D nav mesh package: building a surface only logs that it was built.
+// Sustituto (stand-in) de NavMeshPlus, el paquete de nav mesh 2D: construir una superficie solo lo registra en el log.
 using UnityEngine;
 
 namespace NavMeshPlus.Components

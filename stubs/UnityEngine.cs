@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine and UnityEngine.Tilemaps): only the members that the game's
-// scripts, the start and the tests call. Scenes live in memory; nothing is rendered.
+// Sustituto (stand-in) del motor Unity (UnityEngine y UnityEngine.Tilemaps): solo los miembros que usan los scripts
+// del juego, el inicio y los tests. Las escenas viven en memoria; no se dibuja nada.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -43,7 +43,7 @@ namespace UnityEngine
 
         public Transform transform { get; } = new();
 
-        // The newest object of that name, so that each new scene finds its own
+        // El objeto más nuevo con ese nombre, para que cada escena nueva encuentre los suyos
         public static GameObject Find(string name) => scene.FindLast(gameObject => gameObject.name == name);
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
@@ -134,7 +134,7 @@ namespace UnityEngine.Tilemaps
     {
         private readonly Dictionary<Vector3Int, TileBase> tiles = new();
 
-        // The bounds of the cells that hold a tile
+        // Los límites de las celdas que tienen un tile
         public BoundsInt cellBounds
         {
             get
@@ -150,7 +150,7 @@ namespace UnityEngine.Tilemaps
 
         public TileBase GetTile(Vector3Int position) => tiles.GetValueOrDefault(position);
 
-        // The centre of the cell on a grid of 1×1 cells
+        // El centro de la celda en una grilla de celdas de 1×1
         public Vector3 GetCellCenterWorld(Vector3Int position) => new(position.x + 0.5f, position.y + 0.5f, position.z);
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-// One class, so that the tests, which share the stand-ins' static state, do not run in parallel
+// Una sola clase, para que los tests, que comparten el estado estático de los sustitutos, no corran en paralelo
 public class WorldTests
 {
     private static readonly string[] BiomeMaps = WorldScene.TilemapNames[..6];
@@ -17,7 +17,7 @@ public class WorldTests
         NetworkServer.spawned.Clear();
     }
 
-    // Writes the world's settings file and gives the path of its saved map
+    // Escribe el archivo de configuración del mundo y devuelve la ruta de su mapa guardado
     private static string Settings(string name, int size, int seed)
     {
         var worlds = Directory.CreateDirectory(Path.Combine(Application.dataPath, "Worlds")).FullName;
