@@ -54,6 +54,7 @@ public static class WorldScene
         var spawn = spawnManager.AddComponent<SpawnManager>();
         Set(spawn, "tilemaps", tilemaps.Select(name => GameObject.Find(name).GetComponent<Tilemap>()).ToList());
         Set(spawn, "prefabsToSpawn", new List<GameObject> { new(prefab) });
+        Set(spawn, "spawnProbability", 0.005f);
     }
 
     public static void Play(LazyFloodFill lazy)
@@ -76,7 +77,7 @@ public static class WorldScene
     }
 
     // Asigna un campo serializado por su nombre, como el motor al cargar una escena
-    private static void Set(object target, string field, object value) =>
+    public static void Set(object target, string field, object value) =>
         target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 
     private static TileBase[] Tiles(int count) => Enumerable.Range(0, count).Select(_ => new TileBase()).ToArray();

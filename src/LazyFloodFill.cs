@@ -414,7 +414,7 @@ public class LazyFloodFill : NetworkBehaviour
     // Método para realizar el flood fill
     private int FloodFill(int actual, int izq, int der, int arr, int abj)
     {
-        var floodFillCondition = Random.Range(0, indiceDeProb) > indiceDeProb / 2;
+        var floodFillCondition = Random.Range(0, indiceDeProb + 1) > indiceDeProb / 2;
         if (actual == 0 && floodFillCondition)
         {
             if (izq != 0) return izq; // Se rellena de izquierda a derecha.

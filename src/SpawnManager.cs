@@ -11,7 +11,6 @@ public class SpawnManager : NetworkBehaviour
 
     public void SpawnObjects()
     {
-        spawnProbability = spawnProbability * 0.01f;
         if (prefabsToSpawn != null && tilemaps != null)
         {
             foreach (var tilemap in tilemaps)

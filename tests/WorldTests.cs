@@ -55,6 +55,13 @@ public class WorldTests
         Settings("Mundo", 400, 8);
         WorldScene.Play(Scene("Mundo", false));
         Assert.NotEqual(map, File.ReadAllBytes(saved));
+
+        // Con el índice por defecto, 1, el flood fill también rellena alrededor de los puntos al azar
+        Settings("Mundo", 400, 7);
+        var lazy = Scene("Mundo", false);
+        WorldScene.Set(lazy, "indiceDeProb", 1);
+        WorldScene.Play(lazy);
+        Assert.True(BiomeCounts()[..5].Sum() > 1000);
     }
 
     [Fact]
@@ -97,6 +104,12 @@ public class WorldTests
         WorldScene.AddSpawnManager(GameObject.Find("SpawnManager"), "Nothing", "Empty");
         WorldScene.Play(lazy);
         Assert.NotEmpty(NetworkServer.spawned);
+        // La probabilidad de la escena, 0.005, vale igual en cada llamada
+        var water = WorldScene.CountTiles(Map("WaterMap"));
+        var fish = NetworkServer.spawned.Count(spawned => spawned.name == "Fish(Clone)");
+        GameObject.Find("SpawnManager").GetComponent<SpawnManager>().SpawnObjects();
+        Assert.All(new[] { fish, NetworkServer.spawned.Count(spawned => spawned.name == "Fish(Clone)") - fish },
+            count => Assert.InRange(count, water * 0.0025, water * 0.01));
         Assert.DoesNotContain(NetworkServer.spawned, spawned => spawned.name == "Nothing(Clone)");
         foreach (var spawned in NetworkServer.spawned)
         {
